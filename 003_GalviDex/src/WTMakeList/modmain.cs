@@ -578,7 +578,7 @@ namespace WTMakeList
 
             try
             {
-                CFG_DeleteFile.Equals("True", StringComparison.InvariantCultureIgnoreCase);
+                if (CFG_DeleteFile.Equals("True", StringComparison.InvariantCultureIgnoreCase)) { File.Delete(ImpFile); }
             }
             catch (Exception)
             {
@@ -734,8 +734,7 @@ namespace WTMakeList
                         bool.TryParse((GetTAG(buffer, 3) ?? "").Trim().ToUpper(), out CFG_RemoveProgNumber);
                     }
 
-                    GetSetting(buffer, "MaterialNorm", ref CFG_MatNorm);
-                    GetSetting(buffer, "MaterialNormValue", ref CFG_MatNormValue);
+                    if (!GetSetting(buffer, "MaterialNormValue", ref CFG_MatNormValue)) { GetSetting(buffer, "MaterialNorm", ref CFG_MatNorm); }
                     GetSetting(buffer, "Encoding", ref EncodingSetting);
                     GetSetting(buffer, "DeleteFile", ref CFG_DeleteFile);
                     CFG_DeleteFile = CFG_DeleteFile.Equals("False", StringComparison.InvariantCultureIgnoreCase) ? "False" : "True";

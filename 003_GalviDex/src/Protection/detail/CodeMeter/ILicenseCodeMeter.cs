@@ -66,3 +66,11 @@ namespace GalviDex.Protection.detail.CodeMeter
         public int Sites { get; set; }
     }
 }
+
+namespace GalviDex.Protection.detail.CodeMeter
+{
+    interface ILicenseCodeMeter
+    {
+        int ProductCode { get; }
+    }
+}

@@ -13,7 +13,7 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 pg_ctlcluster 15 main start 2>/dev/null || pg_ctlcluster 15 main status >/dev/null
 for i in $(seq 1 30); do su postgres -c "pg_isready -q" && break; sleep 1; done
-su postgres -c "psql -q -v ON_ERROR_STOP=1" <<'SQL'
+su postgres -c "PGOPTIONS=--client-min-messages=warning psql -q -v ON_ERROR_STOP=1" <<'SQL'
 DROP DATABASE IF EXISTS wtsuite;
 DROP ROLE IF EXISTS wt;
 CREATE ROLE wt LOGIN PASSWORD 'wt';

@@ -63,7 +63,7 @@ namespace Suite.Tests
         {
             var all = new Dictionary<string, string>()
             {
-                { "QuietMode", "True" }, { "DeleteFile", "False" }, { "RemoveProgNumber", "False" }, { "T-Prefix", "" },
+                { "QuietMode", "True" }, { "DeleteFile", "False" }, { "ExecCmd", "" }, { "RemoveProgNumber", "False" }, { "T-Prefix", "" },
                 { "ToolListsIdent", "" }, { "ToolListsDescript", "" }, { "ToolListsNCP", "" }, { "ToolListsOrder", "" },
                 { "MaterialNorm", "" }, { "MaterialNormValue", "" },
             };
@@ -177,6 +177,21 @@ namespace Suite.Tests
 
             Assert.Equal(new[] { "101 1 1 1 1 0 00:00:01" }, Tools("Bracket"));
             Assert.Contains("999", Assert.Single(messages));
+        }
+
+        [Fact]
+        public void ExecCmd_runs_after_the_import_with_the_list_number()
+        {
+            string script = Path.Combine(Path.GetTempPath(), "wt-execcmd.sh"), output = script + ".out";
+            File.Delete(output);
+            File.WriteAllText(script, "#!/bin/sh\necho \"$1\" > " + output + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
+            WriteCfg("ExecCmd=\"" + script + "\"");
+            Import(AddinList);
+
+            for (int i = 0; i < 100 && !File.Exists(output); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(Rows("SELECT Nr FROM ToolLists;").Rows[0][0].ToString(), File.ReadAllText(output).Trim());
         }
 
         [Fact]

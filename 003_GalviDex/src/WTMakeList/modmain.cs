@@ -570,7 +570,7 @@ namespace WTMakeList
             // works like shell but not as blocking
             if (!string.IsNullOrEmpty(ExecCmd) && File.Exists(ExecCmd))
             {
-                var StartInfo = new ProcessStartInfo("\"" + ExecCmd + "\"", ToolListNr.ToString());
+                var StartInfo = new ProcessStartInfo(ExecCmd, ToolListNr.ToString());
                 StartInfo.CreateNoWindow = true;
                 StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 Process.Start(StartInfo);

@@ -59,7 +59,9 @@ namespace GalviDex.Base
 
         private IEnumerable<PropertyInfo> Fields => GetType().GetProperties().Where(p => p.IsDefined(typeof(DBFieldAttribute), true));
 
-        private static string FieldName(PropertyInfo p) => "\"" + (p.GetCustomAttribute<DBFieldAttribute>(true).DBFieldName ?? p.Name).ToLowerInvariant() + "\"";
+        private static string ColumnName(PropertyInfo p) => (p.GetCustomAttribute<DBFieldAttribute>(true).DBFieldName ?? p.Name).ToLowerInvariant();
+
+        private static string FieldName(PropertyInfo p) => "\"" + ColumnName(p) + "\"";
 
         private string KeyCondition => $" WHERE {Table.KeyName}=@Key;";
 
@@ -80,7 +82,7 @@ namespace GalviDex.Base
             }
             foreach (var p in Fields)
             {
-                object value = table.Rows[0][FieldName(p).Trim('"')];
+                object value = table.Rows[0][ColumnName(p)];
                 if (value is DBNull)
                     value = null;
                 else if (!p.PropertyType.IsInstanceOfType(value))

@@ -88,7 +88,7 @@ namespace WTMastercamHook
                     H = x.OpData.ToolLengthOffsetNumber,
                 })
                 .Where(x => int.TryParse(x.Ident, out _))
-                .GroupBy(x => x.Ident + x.TNo)
+                .GroupBy(x => new { x.Ident, x.TNo })
                 .Select(g =>
                 {
                     var firstInGroup = g.First();

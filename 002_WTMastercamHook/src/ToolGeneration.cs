@@ -24,6 +24,10 @@ namespace WTMastercamHook
         public Operation Operation { get; set; }
 
         public bool IsSelected { get; set; }
+
+        // Bundles of the same operation are equal, so a Union keeps one entry per operation.
+        public override bool Equals(object obj) => obj is MCToolOperationBundle other && Equals(other.OpData, OpData);
+        public override int GetHashCode() => OpData?.GetHashCode() ?? 0;
     }
 
     /// <summary>
@@ -76,8 +80,8 @@ namespace WTMastercamHook
             var _2dTool = new Cnc.Tool.Interop.TlToolLathe();
             // Shared instances as in GetMillTools, with the same ordering rule.
             var _3dTool = new Cnc.Tool.Interop.TlToolAssembly();
-            // Union compares bundles by reference, since the class defines no equality. So no
-            // entry is removed, and an operation found both ways appears twice.
+            // Union compares bundles by operation, so an operation found both ways keeps its slot
+            // match.
             return opData
                 .Where(entry => entry.ProductType != ProductType.Mill)
                 .Where(entry => toolSystem.Find(entry.ToolSlot, ref _2dTool))

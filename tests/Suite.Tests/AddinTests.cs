@@ -146,10 +146,11 @@ namespace Suite.Tests
             AddOperation(lathe, 5, productType: ProductType.Lathe);
             AddOperation(99, 7, productType: ProductType.Lathe);
             AddOperation(mill, 7, productType: ProductType.Router);
+            AddOperation(lathe, 7, productType: ProductType.Lathe);
 
             var tools = SearchManager.GetOperationData().ToList().GetAllTools();
 
-            Assert.Equal(new[] { "Mill/1", "Mill/4", "Lathe/2", "3D/3", "3D/4" }, tools.Select(x => x.ToolName + "/" + x.OpData.OpId));
+            Assert.Equal(new[] { "Mill/1", "Mill/4", "Lathe/2", "Lathe/5", "3D/3", "3D/4" }, tools.Select(x => x.ToolName + "/" + x.OpData.OpId));
             Assert.All(tools, x => Assert.Same(SearchManager.GetOperation(x.OpData.OpId), x.Operation));
         }
 

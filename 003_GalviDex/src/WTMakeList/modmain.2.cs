@@ -30,7 +30,7 @@ namespace WTMakeList
 
 				if (line.Contains("="))
 				{
-					line_DataSetting = line.Split(new char[] { '=' });
+					line_DataSetting = line.Split(new char[] { '=' }, 2);
 					varName = line_DataSetting[0].Trim().ToUpperInvariant(); // Var Name
 					varValue = line_DataSetting[1].Trim(); // Var Value
 

@@ -739,6 +739,7 @@ namespace WTMakeList
                     GetSetting(buffer, "DeleteFile", ref CFG_DeleteFile);
                     CFG_DeleteFile = CFG_DeleteFile.Equals("False", StringComparison.InvariantCultureIgnoreCase) ? "False" : "True";
                 }
+                FileSystem.FileClose(cfgFileNr);
             }
         }
 
@@ -777,6 +778,7 @@ namespace WTMakeList
                 string buffer = FileSystem.LineInput(fileID);
                 Messages.Add(Strings.Replace(buffer, "\\n", Environment.NewLine, 1, -1, Microsoft.VisualBasic.CompareMethod.Binary)); // replace all occurrences of \n
             }
+            FileSystem.FileClose(fileID);
         }
 
         public static string GetResMessage(string key)

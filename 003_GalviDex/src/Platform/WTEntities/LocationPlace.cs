@@ -274,7 +274,7 @@ namespace GalviDex.Platform.WTEntities
             int half = toolSize.Half();
             // A span running past the first or last row of the Location means the tool does not
             // fit, so an empty array is returned.
-            if ((selfIndex - half < 0) || (selfIndex + half >= placesDT.Rows.Count))
+            if ((selfIndex - half < 0) || (selfIndex + toolSize - half - 1 >= placesDT.Rows.Count))
                 return new int[] { }; // The size of the Tool exceeds the limits of the current Location 
 
             List<int> _Result = new List<int>();

@@ -13,10 +13,9 @@ namespace WTMakeList
 
 		private static string RemoveQuotes(string str)
 		{
-			string result = null;
 			// removes concatenations like " & " between quoted parts
 			var Quotesregex = new Regex(@"\""(\s*?)&(\s*?)\""");
-			result = Quotesregex.Replace(str, ReplaceConcat);
+			string result = Quotesregex.Replace(str, ReplaceConcat);
 			if (result.StartsWith("\""))
 			{
 				result = result.Substring(1, result.Length - 1);

@@ -19,7 +19,7 @@ namespace WTMakeList
             string varValue = null;
             var data = new Dictionary<string, string>();
             var data_res = new Dictionary<string, string>();
-            string ProgNameMultiDrillTrimmed = "";
+            string VarNameTrimmed = "";
 
 			foreach (string line in lines)
 			{
@@ -47,19 +47,18 @@ namespace WTMakeList
 
 			int CurrentRevolver = -1;
 			string CurrentRevolverSuffix = ""; //Default Suffix
-			string KeyParamsPerRevolverFilter = "";
-			Match CurrentUNCMatch = null;
+			string ProgName = "";
+			Match ProgNameSuffixMatch = null;
 			Regex MultiDrillFinder = new Regex("(_([0-9])+?)$");
 
 			// revolver multiplyier splitter
-			var data_TryRead = data.TryGetValue("PROGNAME", out KeyParamsPerRevolverFilter);
-			if (data_TryRead)
+			if (data.TryGetValue("PROGNAME", out ProgName))
 			{
-				CurrentUNCMatch = MultiDrillFinder.Match(KeyParamsPerRevolverFilter);
-				if (CurrentUNCMatch.Success)
+				ProgNameSuffixMatch = MultiDrillFinder.Match(ProgName);
+				if (ProgNameSuffixMatch.Success)
 				{
-					int.TryParse(CurrentUNCMatch.Result("$2"), out CurrentRevolver);
-					CurrentRevolverSuffix = CurrentUNCMatch.Result("$1");
+					int.TryParse(ProgNameSuffixMatch.Result("$2"), out CurrentRevolver);
+					CurrentRevolverSuffix = ProgNameSuffixMatch.Result("$1");
 					if (CFG_RemoveProgNumber)
 					{
 						data["PROGNAME"] = data["PROGNAME"].Substring(0, data["PROGNAME"].Length - CurrentRevolverSuffix.Length);
@@ -82,11 +81,11 @@ namespace WTMakeList
 				{
 					if (item.EndsWith(CurrentRevolverSuffix))
 					{
-						ProgNameMultiDrillTrimmed = item.Substring(0, item.Length - CurrentRevolverSuffix.Length);
+						VarNameTrimmed = item.Substring(0, item.Length - CurrentRevolverSuffix.Length);
 
-						if (!data.ContainsKey(ProgNameMultiDrillTrimmed))
+						if (!data.ContainsKey(VarNameTrimmed))
 						{
-							data_res.Add(ProgNameMultiDrillTrimmed, data[item]);
+							data_res.Add(VarNameTrimmed, data[item]);
 						}
 					}
 					else
@@ -152,9 +151,7 @@ namespace WTMakeList
 		private static string ReplaceWithVarValue(string str, Dictionary<string,string> VariableData)
 		{
 			var aRegex = new Regex(@"\[(?<VarName>([^\]])*)\]");
-			string infoRegEx = aRegex.Replace(str, ReplaceVar);
-
-			return infoRegEx;
+			return aRegex.Replace(str, ReplaceVar);
 		}
 
 		// Helper function for replace method operations
@@ -171,11 +168,10 @@ namespace WTMakeList
 		}
 
 		//Helper function to translate the sub into a string replacement
-		private static string ReplaceWithSubValue(string ToolListsDescript, Dictionary<string,string> VariableData)
+		private static string ReplaceWithSubValue(string str, Dictionary<string,string> VariableData)
 		{
 			var SubRegex = new Regex(@"(SUB\(\""(.+?)\"",(.+?),(.+?)\))");
-			string SubRegexResult = SubRegex.Replace(ToolListsDescript, ReplaceSub);
-			return SubRegexResult;
+			return SubRegex.Replace(str, ReplaceSub);
 		}
 
 		//Helper funciton for sub operation
@@ -186,9 +182,7 @@ namespace WTMakeList
 			int StartPos = 0;
 			string EndPosOrCharStr = "";
 			int EndPos = 0;
-			List<string> Sections = null;
-
-			Sections = new List<string>();
+			var Sections = new List<string>();
 			try
 			{
 				OrigString = CurrMatch.Result("$2").Trim();

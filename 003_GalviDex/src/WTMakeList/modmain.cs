@@ -147,8 +147,7 @@ namespace WTMakeList
 
 		private static bool WTUserHasToolListRights(string Listname)
 		{
-			int Nr;
-			return GetToolListsNrByIdent(Listname, out Nr) || WTUserCanCreateToolList();
+			return GetToolListsNrByIdent(Listname, out _) || WTUserCanCreateToolList();
 		}
 
 		public static bool GetToolListsNrByIdent(string Listname, out int nr)
@@ -214,10 +213,9 @@ namespace WTMakeList
 
 		public static string comma2point(string s)
 		{
-			string result = default, c;
+			string result = "", c;
 			short i = 0;
 
-			result = "";
 			for (i = 1; i <= Strings.Len(s); i++)
 			{
 				c = s.Substring(i - 1, 1);
@@ -281,18 +279,18 @@ namespace WTMakeList
 
             Version FileVersion = new Version();
             string T5;
-            var T6 = default(string);
-            var T7 = default(string);
-            var T8 = default(string);
-            var TA = default(string);
-            var TB = default(string);
-            var TD = default(string);
-            var TC = default(string);
-            var TF = default(string);
-            var TJ = default(string);
-            var TK = default(string);
-            var TL = default(string);
-            var TM = default(string);
+            string T6 = null;
+            string T7 = null;
+            string T8 = null;
+            string TA = null;
+            string TB = null;
+            string TD = null;
+            string TC = null;
+            string TF = null;
+            string TJ = null;
+            string TK = null;
+            string TL = null;
+            string TM = null;
 
             var FehlendeTools = new List<string>();
             int ToolListNr = 0;
@@ -308,7 +306,7 @@ namespace WTMakeList
             MaterialNormValue = "";
             MaterialClassNr = null;
             MaterialNr = null;
-            var StartToolPos = default(int);
+            int StartToolPos = 0;
             bool InImportSection = false;
 
             Encoding Enc;
@@ -483,7 +481,7 @@ namespace WTMakeList
                             bool existingTool = int.TryParse(T_ID, out int ToolNr);
                             if (!existingTool || (existingTool && WTDP.FillDataTable("SELECT Tools.Nr FROM Tools where Tools.Nr = " + ToolNr + ";").IsEmpty()))
                             {
-                                FehlendeTools.Add($@"       {T_ID}" + Strings.Chr(13));
+                                FehlendeTools.Add($@"       {T_ID}" + ControlChars.Cr);
                             }
                             else
                             {
@@ -559,11 +557,11 @@ namespace WTMakeList
             {
                 if (FehlendeTools.Count == 1)
                 {
-                    MsgBox(GetMessageSafe(9, GetResMessage("toolassembly")) + Strings.Chr(13) + string.Join("", FehlendeTools.ToArray()) + GetMessageSafe(10, GetResMessage("ta_inexistent")));
+                    MsgBox(GetMessageSafe(9, GetResMessage("toolassembly")) + ControlChars.Cr + string.Join("", FehlendeTools.ToArray()) + GetMessageSafe(10, GetResMessage("ta_inexistent")));
                 }
                 else
                 {
-                    MsgBox(GetMessageSafe(17, GetResMessage("tools")) + Strings.Chr(13) + string.Join("", FehlendeTools.ToArray()) + GetMessageSafe(18, GetResMessage("t's_notimported")));
+                    MsgBox(GetMessageSafe(17, GetResMessage("tools")) + ControlChars.Cr + string.Join("", FehlendeTools.ToArray()) + GetMessageSafe(18, GetResMessage("t's_notimported")));
                 }
             }
 
@@ -651,7 +649,7 @@ namespace WTMakeList
             {
                 if (Strings.Mid(buf, i, 1) == ";")
                 {
-                    n = (short)(n + 1);
+                    n++;
                 }
             }
 
@@ -797,14 +795,12 @@ namespace WTMakeList
         public static object GetMatValue(int? normValue, string what)
         {
             object result = null;
-            var Appsetting = AppSettings.GetInstance(null);
-            string NormColumnn = Appsetting.MaterialField1;
+            string NormColumnn = AppSettings.GetInstance(null).MaterialField1;
 
 
             if (normValue.HasValue)
             {
-                DataTable DT;
-                DT = WTDP.FillDataTable("SELECT materials.* FROM materials WHERE (Materials.Nr=" + normValue + ");");
+                DataTable DT = WTDP.FillDataTable("SELECT materials.* FROM materials WHERE (Materials.Nr=" + normValue + ");");
                 if (DT.IsEmpty())
                 {
                     return null;
@@ -852,8 +848,7 @@ namespace WTMakeList
 
             if (!string.IsNullOrEmpty(norm) | !string.IsNullOrEmpty(normValue))
             {
-                DataTable matTable;
-                matTable = WTDP.FillDataTable("SELECT Materials.MatClassNr, Materials.Nr, Materials.Description, Materials.Quality " + "FROM Materials " + "WHERE ((Materials." + norm + " )='" + (normValue ?? "").Replace("'", "''") + "');");
+                DataTable matTable = WTDP.FillDataTable("SELECT Materials.MatClassNr, Materials.Nr, Materials.Description, Materials.Quality " + "FROM Materials " + "WHERE ((Materials." + norm + " )='" + (normValue ?? "").Replace("'", "''") + "');");
                 if (matTable.IsEmpty())
                 {
                     return null;
@@ -899,8 +894,7 @@ namespace WTMakeList
         {
             object result = null;
 
-            AppSettings Appsetting = AppSettings.GetInstance(null);
-            string NormColumnn = Appsetting.MaterialField1;
+            string NormColumnn = AppSettings.GetInstance(null).MaterialField1;
 
 
             if (!string.IsNullOrEmpty(dmc))

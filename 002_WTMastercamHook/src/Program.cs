@@ -103,8 +103,7 @@ namespace WTMastercamHook
                 // from the first tool found, which need not be a selected one.
                 string ncFileName = tools[0].OpData.NCIName;
                 string ncProgram = tools[0].OpData.ProgramNumber.ToString();
-                var documentPath = machineGroup.Name;
-                Utils.CreateWTToolList(wtToolLinesForList, ncFileName, documentPath, ncProgram);
+                Utils.CreateWTToolList(wtToolLinesForList, ncFileName, machineGroup.Name, ncProgram);
             }
             else
                 Utils.OkMsgBox("No tool list created: No operation is selected or no LanriNor tool assembly was found in operations.");

@@ -58,8 +58,7 @@ namespace WTMastercamHook
 
         private static bool StartWTMakeList(string arg)
         {
-            bool res = StartProcess("WTMakeList.exe", out _, arg);
-            return res;
+            return StartProcess("WTMakeList.exe", out _, arg);
         }
 
         /// <summary>
